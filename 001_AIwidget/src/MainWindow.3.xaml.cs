@@ -17,7 +17,6 @@ using System.Runtime.InteropServices;
 using System.Management;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using NAU;
 using System.Net.Http;
 using System.Management.Automation;
 using NahimicAPILib;

@@ -32,7 +32,7 @@ namespace AiLaunch
         /// <summary>
         /// Trailing backslash included, so the folder sits beside the executable.
         /// </summary>
-        private string ProfileFolder = (Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\profile\\");
+        private string ProfileFolder = (Application.StartupPath + "\\profile\\");
 
         //Constructor
         public Form1()
@@ -166,7 +166,7 @@ namespace AiLaunch
                     {
                         // Takes the last path segment, for example ...\profile\P65V9 gives
                         // "P65V9".
-                        int i = folder_path.LastIndexOf("\\") + 1;
+                        int i = folder_path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                         string folder_name = folder_path.Substring(i, folder_path.Length - i);
 
                         //deleteless data
@@ -188,7 +188,7 @@ namespace AiLaunch
                         {
                             foreach (string path1 in Directory.GetDirectories(folder_path))
                             {
-                                int j = path1.LastIndexOf("\\") + 1;
+                                int j = path1.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                                 string folder_name1 = path1.Substring(j, path1.Length - j);
                                 if (folder_name1 != identity)
                                 {
