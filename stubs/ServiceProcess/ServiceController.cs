@@ -55,11 +55,7 @@ namespace System.ServiceProcess
         public void Start()
         {
             using (RegistryKey key = OpenService(true))
-            {
-                if (Convert.ToInt32(key.GetValue("Status", 0)) == (int)ServiceControllerStatus.Running)
-                    throw new InvalidOperationException("An instance of the service " + ServiceName + " is already running.");
                 key.SetValue("Status", (int)ServiceControllerStatus.Running, RegistryValueKind.DWord);
-            }
         }
 
         /// <summary>

@@ -104,13 +104,30 @@ namespace AiLaunch.Tests
         {
             Put("app/profile/P65V9/i72070/AI.xml");
             Put("app/profile/P65V9/i72070/notes.txt");
+            Put("app/profile/P65V9/i72070/NOTES.TXT");
             Put("app/profile/P65V9/i72080/AI.xml");
             Put("app/profile/X5V9/i72070/AI.xml");
 
             Assert.Equal(0, Launch("-assign"));
 
-            Assert.Equal(new[] { "AI.xml" }, Directory.GetFiles(At("app/AERO 15-X9/profile")).Select(Path.GetFileName));
+            // Only a lower-case .txt is dropped.
+            Assert.Equal(new[] { "AI.xml", "NOTES.TXT" }, Directory.GetFiles(At("app/AERO 15-X9/profile")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.False(Directory.Exists(At("app/profile")));
+        }
+
+        [Theory]
+        [InlineData("Intel(R) Core(TM) i9-10880H CPU", @"PCI\VEN_10DE&DEV_1F10&SUBSYS_1", "i72070")]
+        [InlineData("Intel(R) Core(TM) i9-9980HK CPU", @"PCI\VEN_10DE&DEV_1E90&SUBSYS_1", "i92080")]
+        [InlineData("Intel(R) Core(TM) i7-9750H CPU", @"PCI\VEN_8086&DEV_3E9B&SUBSYS_1", "i70630")]
+        public void Assign_IdentityFollowsTheCpuAndGpuTables(string cpu, string deviceId, string identity)
+        {
+            Machine("AERO 15-X9", cpu, deviceId);
+            foreach (string folder in new[] { "i72070", "i92080", "i70630" })
+                Put("app/profile/P65V9/" + folder + "/" + folder + ".xml");
+
+            Assert.Equal(0, Launch("-assign"));
+
+            Assert.Equal(new[] { identity + ".xml" }, Directory.GetFiles(At("app/AERO 15-X9/profile")).Select(Path.GetFileName));
         }
 
         [Fact]
@@ -234,12 +251,12 @@ namespace AiLaunch.Tests
             return XDocument.Load(At(Services + service + "/values.xml")).Root.Elements("value");
         }
 
-        void Machine(string model)
+        void Machine(string model, string cpu = "Intel(R) Core(TM) i7-9750H CPU @ 2.60GHz", string deviceId = @"PCI\VEN_10DE&DEV_1F10&SUBSYS_12345678")
         {
             new XElement("machine",
                 new XElement("Win32_ComputerSystem", new XAttribute("Model", model)),
-                new XElement("Win32_Processor", new XAttribute("Name", "Intel(R) Core(TM) i7-9750H CPU @ 2.60GHz")),
-                new XElement("Win32_PnPSignedDriver", new XAttribute("DeviceClass", "DISPLAY"), new XAttribute("DeviceID", @"PCI\VEN_10DE&DEV_1F10&SUBSYS_12345678"))
+                new XElement("Win32_Processor", new XAttribute("Name", cpu)),
+                new XElement("Win32_PnPSignedDriver", new XAttribute("DeviceClass", "DISPLAY"), new XAttribute("DeviceID", deviceId))
             ).Save(At("machine.xml"));
         }
 
