@@ -19,6 +19,7 @@ namespace AiLaunch.Tests
         static readonly string LauncherDir = Metadata("LauncherDir");
         static readonly string StubsDir = Metadata("StubsDir");
         const string Services = "registry/LocalMachine/system/currentcontrolset/services/";
+        static readonly string[] InstallLogs = { "app/InstallUtil.InstallLog", "app/SenseService.InstallLog", "app/SenseService.InstallState", "home/Desktop/InstallUtil.InstallLog" };
 
         readonly string root = Directory.CreateTempSubdirectory("ailaunch").FullName;
         readonly List<Process> started = new List<Process>();
@@ -72,7 +73,7 @@ namespace AiLaunch.Tests
             Assert.Equal(0, Launch("-R"));
 
             Assert.Equal(4, ServiceValue("senseservice", "Status"));
-            foreach (string log in new[] { "app/InstallUtil.InstallLog", "app/SenseService.InstallLog", "app/SenseService.InstallState", "home/Desktop/InstallUtil.InstallLog" })
+            foreach (string log in InstallLogs)
                 Assert.False(File.Exists(At(log)), log);
             // regsvr32 is not waited for.
             Assert.True(SpinWait.SpinUntil(() => File.Exists(At("regsvr32.log")), 10000));
@@ -174,7 +175,7 @@ namespace AiLaunch.Tests
             Assert.Equal(0, Launch("-u"));
 
             Assert.False(Directory.Exists(At(Services + "senseservice")));
-            foreach (string log in new[] { "app/InstallUtil.InstallLog", "app/SenseService.InstallLog", "app/SenseService.InstallState", "home/Desktop/InstallUtil.InstallLog" })
+            foreach (string log in InstallLogs)
                 Assert.False(File.Exists(At(log)), log);
         }
 
