@@ -49,9 +49,10 @@ namespace AiLaunch
 
         private void pre_packing()
         {
-            // Needs ProfileFolder to exist, because GetDirectories throws
-            // DirectoryNotFoundException otherwise. It runs on every launch without arguments,
-            // even though -assign deletes this folder.
+            // -assign deletes ProfileFolder, and GetDirectories would throw
+            // DirectoryNotFoundException then, so there is nothing to clear without it.
+            if (Directory.Exists(ProfileFolder) == false)
+                return;
             foreach (string path in Directory.GetDirectories(ProfileFolder))
             {
                 string[] chk = Directory.GetDirectories(path);

@@ -66,6 +66,15 @@ namespace AiLaunch.Tests
         }
 
         [Fact]
+        public void NoFlag_AfterAssign_ExitsCleanly()
+        {
+            Put("app/profile/P65V9/i72070/AI.xml");
+            Assert.Equal(0, Launch("-assign"));
+
+            Assert.Equal(0, Launch());
+        }
+
+        [Fact]
         public void R_RegistersNahimicInstallsSenseServiceAndDeletesTheInstallLogs()
         {
             Put("home/Desktop/InstallUtil.InstallLog");
