@@ -29,6 +29,8 @@ namespace AI_widget
         public static extern IntPtr GetDC(IntPtr hWnd);
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
         public static extern int GetDeviceCaps(IntPtr hDc, int nIndex);
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDc);
         public string AiMode { get; set; }
         public bool _film { get; set; }
         public string _mode { get; set; }
@@ -74,6 +76,7 @@ namespace AI_widget
             IntPtr desktopWnd = GetDC(IntPtr.Zero);
             dpiX = GetDeviceCaps(desktopWnd, LOGPIXELSX);
             int dpiY = GetDeviceCaps(desktopWnd, LOGPIXELSY);
+            ReleaseDC(IntPtr.Zero, desktopWnd);
             // Scale relative to 96 DPI, from the horizontal value only. For example, 144 gives
             // 1.5.
             Dpi = dpiX / 96.0;
@@ -243,6 +246,7 @@ namespace AI_widget
                 _store.SetValue("Mode", "Black");
                 iVal = false;
             }
+            _store.Close();
 
             if (TimeAllow == true && iVal != false)
             {
@@ -267,7 +271,11 @@ namespace AI_widget
             procStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             Process process = new Process() { StartInfo = procStartInfo, EnableRaisingEvents = true };
             process.Start();
-            // Waits for the downloader to finish so the applist.xml check below sees its result.
+            // Both redirected streams are read, so a downloader that writes more than a pipe holds
+            // is not blocked. Waits for it to finish so the applist.xml check below sees its
+            // result.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
         }
 
@@ -322,6 +330,7 @@ namespace AI_widget
                         {
                             chk = false;
                         }
+                        _store.Close();
                     }
                     else
                     {
@@ -333,6 +342,8 @@ namespace AI_widget
                 {
                     chk = true;
                 }
+                foreach (Process process in instance)
+                    process.Dispose();
             }
             else
             {

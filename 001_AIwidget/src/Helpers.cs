@@ -137,7 +137,7 @@ namespace AI_widget
       {
         brand_temp = moSy_obj["SystemFamily"].ToString();
         model_temp = moSy_obj["Model"].ToString();
-        vr_temp = moSy_obj["ChassisSKUNumber"].ToString().Trim(); //VIVE check
+        vr_temp = moSy_obj["ChassisSKUNumber"]?.ToString().Trim(); //VIVE check
       }
 
       // Comparisons are exact and case-sensitive. Spacing and hyphens differ between generations,
@@ -1057,8 +1057,7 @@ namespace AI_widget
     public static void KbKeyCheck(string KeyPath, string KeyName, object NullValue, RegistryValueKind KeyKind)
     {
       // When the key is missing, it is created and the value written with KeyKind. When the key
-      // exists, the value is filled in only if absent, and then always as DWord regardless of
-      // KeyKind.
+      // exists, the value is filled in with KeyKind only if absent.
       using (RegistryKey KbMap = Registry.LocalMachine.OpenSubKey(KeyPath, true))
         if (KbMap == null)
         {
@@ -1068,7 +1067,7 @@ namespace AI_widget
         else
         {
           if (KbMap != null)
-            gKeyStringCheck(KeyPath, KeyName, NullValue, RegistryValueKind.DWord);
+            gKeyStringCheck(KeyPath, KeyName, NullValue, KeyKind);
         }
     }
   }

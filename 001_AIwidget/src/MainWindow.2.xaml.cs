@@ -471,23 +471,25 @@ namespace AI_widget
         {
             string skey = "KEY_HERE";
             string sIV = "IV_HERE_";
-            FileStream fStream = new FileStream(creator_xml, FileMode.Open, FileAccess.Read);
-            DESCryptoServiceProvider DES = new DESCryptoServiceProvider();
-            // DES needs an 8-byte key and an 8-byte IV. Each string must therefore be exactly 8
-            // ASCII characters, or the setters throw CryptographicException.
-            DES.Key = Encoding.ASCII.GetBytes(skey);
-            DES.IV = Encoding.ASCII.GetBytes(sIV);
-            // The StreamReader decodes the decrypted bytes as text, reading a byte-order mark if
-            // present and UTF-8 otherwise. A wrong key or corrupt file surfaces as an exception
-            // during ReadToEnd.
-            StreamReader reader = new StreamReader(new CryptoStream(fStream, DES.CreateDecryptor(), CryptoStreamMode.Read));
-            string tempstring = reader.ReadToEnd();
-            // Closing the reader also closes the CryptoStream and the FileStream beneath it; the
-            // second Close does no further work.
-            reader.Close();
-            fStream.Close();
+            using (FileStream fStream = new FileStream(creator_xml, FileMode.Open, FileAccess.Read))
+            {
+                DESCryptoServiceProvider DES = new DESCryptoServiceProvider();
+                // DES needs an 8-byte key and an 8-byte IV. Each string must therefore be exactly
+                // 8 ASCII characters, or the setters throw CryptographicException.
+                DES.Key = Encoding.ASCII.GetBytes(skey);
+                DES.IV = Encoding.ASCII.GetBytes(sIV);
+                // The StreamReader decodes the decrypted bytes as text, reading a byte-order mark
+                // if present and UTF-8 otherwise. A wrong key or corrupt file surfaces as an
+                // exception during ReadToEnd, and the using block still closes the file.
+                StreamReader reader = new StreamReader(new CryptoStream(fStream, DES.CreateDecryptor(), CryptoStreamMode.Read));
+                string tempstring = reader.ReadToEnd();
+                // Closing the reader also closes the CryptoStream and the FileStream beneath it;
+                // the second Close does no further work.
+                reader.Close();
+                fStream.Close();
 
-            return tempstring;
+                return tempstring;
+            }
         }
 
         //return the string map to nahimic
@@ -737,9 +739,10 @@ namespace AI_widget
                             IntPtr ptrCopyData = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(text);
                             COPYDATASTRUCT cds;
                             cds.dwData = IntPtr.Zero;
-                            // cbData is the character count without the terminating null. The
-                            // receiver must use the length rather than look for a terminator.
-                            cds.cbData = text.Length;
+                            // cbData is the byte count of the ANSI text without the terminating
+                            // null. The receiver must use the length rather than look for a
+                            // terminator.
+                            cds.cbData = System.Text.Encoding.Default.GetByteCount(text);
                             cds.lpData = ptrCopyData;
                             // 0x4A is WM_COPYDATA. SendMessage blocks until the receiver has
                             // handled the message, and the copied data is only valid during that
@@ -804,12 +807,12 @@ namespace AI_widget
                                 check99.SetValue("AIFan", 2, RegistryValueKind.DWord);
 
                                 // Allow A#% and F#% 
-                                if (getfan_anf.Substring(0, 1) == "A") {
+                                if (getfan_anf?.StartsWith("A") == true) {
                                     check99.SetValue("IsFanCustom", 0, RegistryValueKind.DWord);
                                     int AIfan_Percent = Int32.Parse(getfan_anf.Substring(2, getfan_anf.Length - 2));
                                     check99.SetValue("FanCustom", AIfan_Percent, RegistryValueKind.DWord);
                                 }
-                                else if (getfan_anf.Substring(0, 1) == "F") {
+                                else if (getfan_anf?.StartsWith("F") == true) {
                                     check99.SetValue("IsFanCustom", 1, RegistryValueKind.DWord);
                                     int FixFan_Percent = Int32.Parse(getfan_anf.Substring(2, getfan_anf.Length - 2));
                                     check99.SetValue("FanFixed", FixFan_Percent, RegistryValueKind.DWord);
@@ -854,6 +857,7 @@ namespace AI_widget
                     check99.Close();
                     return;
                 }
+                check99.Close();
             }
         }
         

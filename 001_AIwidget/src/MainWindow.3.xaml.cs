@@ -54,6 +54,7 @@ namespace AI_widget
                 // reading is what gets recorded.
                 if(key.GetValue("SMARTFAN") == null)
                 {
+                    key.Close();
                     return;
                 };
                 getfan = key.GetValue("SMARTFAN").ToString();//當前smartfan紀錄
@@ -100,10 +101,12 @@ namespace AI_widget
                 {
                     getfan = "DEEP";
                     // CustomFanTable is a binary value read as pairs: bytes at even indexes are
-                    // appended to getfan_tmp and bytes at odd indexes are scaled into
-                    // getfan_speed, each followed by a comma.
+                    // appended to the emptied getfan_tmp and bytes at odd indexes are scaled into
+                    // the emptied getfan_speed, each followed by a comma.
                     byte[] table = (byte[])key.GetValue("CustomFanTable");
                     getfan_anf = "0";
+                    getfan_tmp = "";
+                    getfan_speed = "";
                     for (int i = 0; i < table.Length; i++)
                     {
                         if (i % 2 == 0)
@@ -121,9 +124,8 @@ namespace AI_widget
                         }
 
                     }
-                    // Drops the trailing comma left by the loop. For a table 40,115,60,229
-                    // appended to empty strings, getfan_tmp ends as "40,60" and getfan_speed as
-                    // "50,100".
+                    // Drops the trailing comma left by the loop. For a table 40,115,60,229,
+                    // getfan_tmp ends as "40,60" and getfan_speed as "50,100".
                     getfan_tmp = getfan_tmp.Substring(0, getfan_tmp.Length - 1);
                     getfan_speed = getfan_speed.Substring(0, getfan_speed.Length - 1);
                 }
@@ -155,6 +157,7 @@ namespace AI_widget
                 // A missing value returns without changing the fan fields.
                 if (key.GetValue("FANMAX") == null)
                 {
+                    key.Close();
                     return;
                 };
                 getfan = key.GetValue("FANMAX").ToString();
@@ -173,6 +176,7 @@ namespace AI_widget
                     getfan_tmp = "0";
                 }
             }
+            key.Close();
         }
         /// <summary>
         /// Sets getaudio, the profile name written to the AUDIO node. Only when apo is "N" is the
@@ -208,10 +212,12 @@ namespace AI_widget
             IntPtr pActiveSchemeGuid;
 
             // PowerGetActiveScheme returns a pointer to the scheme GUID through its out parameter,
-            // and the GUID is then copied out of that memory with Marshal.PtrToStructure.
+            // and the GUID is then copied out of that memory with Marshal.PtrToStructure before
+            // LocalFree releases it.
             PowerGetActiveScheme(IntPtr.Zero, out pActiveSchemeGuid);
 
             Guid activeScheme = (Guid)Marshal.PtrToStructure(pActiveSchemeGuid, typeof(Guid));
+            LocalFree(pActiveSchemeGuid);
 
             if (activeScheme == balanced_guid)
             {
@@ -532,14 +538,17 @@ namespace AI_widget
                         break;//結束修改 跳出foreach
                     }
                 }
-                // The document is saved even when nothing matched. A failed save is ignored, and
-                // the return value still reports only whether a match was found.
+                // The document is saved even when nothing matched. A failed save is not announced
+                // through FusionWrite, and the return value still reports only whether a match
+                // was found.
                 try
                 {
                     doc1.Save(selfpath);
                 }
                 catch
-                { }
+                {
+                    cpu_change = false;
+                }
             }
             if (cpu_change)//進行修改後
             {
@@ -575,7 +584,7 @@ namespace AI_widget
                     IntPtr ptrCopyData = Marshal.StringToHGlobalAnsi(data);
                     COPYDATASTRUCT hsCopyData = new COPYDATASTRUCT();
                     hsCopyData.dwData = IntPtr.Zero;//must be IntPtr.Zero here
-                    hsCopyData.cbData = data.Length;
+                    hsCopyData.cbData = System.Text.Encoding.Default.GetByteCount(data);
                     hsCopyData.lpData = ptrCopyData;
 
                     // SendMessage does not return until the receiving window has handled the
@@ -784,6 +793,7 @@ namespace AI_widget
                     getToggle = "11010";
                 }              
             }
+            key.Close();
 
             // When apo is "None" the audio position is forced to 0, so "11100" becomes "11" + "0"
             // + "00" = "11000". Here and below the string must have at least five characters, or
@@ -864,6 +874,7 @@ namespace AI_widget
         {
             if (creator)
             {
+                System.Drawing.Icon old = notifier.Icon;
                 if (PowerMode)
                 {
                     if (RotateTag == "Black") //關閉狀態
@@ -917,6 +928,9 @@ namespace AI_widget
                         }
                     }                  
                 }
+                // The icon that was replaced is released; one left in place is kept.
+                if (notifier.Icon != old)
+                    old?.Dispose();
             }
             #region widget
             // This part runs whether or not creator is set, so calling this method also re-applies

@@ -97,6 +97,8 @@ namespace AI_widget
                     back_btn.Visibility = Visibility.Hidden;
                     textBlock1.Visibility = Visibility.Visible;
                     textBlock2.Visibility = Visibility.Hidden;
+                    again_btn.Visibility = Visibility.Visible;
+                    re_text.Visibility = Visibility.Visible;
                     break;
                 case "again_btn":
 
