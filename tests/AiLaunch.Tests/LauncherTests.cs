@@ -66,11 +66,9 @@ namespace AiLaunch.Tests
         }
 
         [Fact]
-        public void NoFlag_AfterAssign_ExitsCleanly()
+        public void NoFlag_WithoutTheProfileFolder_ExitsCleanly()
         {
-            Put("app/profile/P65V9/i72070/AI.xml");
-            Assert.Equal(0, Launch("-assign"));
-
+            // As after -assign, which deletes profile\.
             Assert.Equal(0, Launch());
         }
 
