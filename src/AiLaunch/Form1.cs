@@ -367,7 +367,7 @@ namespace AiLaunch
         {
             /*cpu*/
             string cpu_type = null;
-            ManagementObjectSearcher mos = new ManagementObjectSearcher("root" + @"\CIMV2",
+            ManagementObjectSearcher mos = new ManagementObjectSearcher(@"root\CIMV2",
                        "SELECT * FROM Win32_Processor", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
             // Keeps the Name of the last processor returned.
@@ -385,7 +385,7 @@ namespace AiLaunch
 
             /*gpu*/
             string gpu_type = null;
-            ManagementObjectSearcher mosAdapter = new ManagementObjectSearcher("root" + @"\CIMV2",
+            ManagementObjectSearcher mosAdapter = new ManagementObjectSearcher(@"root\CIMV2",
                        "SELECT * FROM Win32_PnPSignedDriver", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
             foreach (ManagementObject sAdapter in mosAdapter.Get())
@@ -430,7 +430,7 @@ namespace AiLaunch
         {
             string _ModelValue = null;
             string adj = null;
-            ManagementObjectSearcher mos_ms = new ManagementObjectSearcher("root" + @"\CIMV2", "SELECT * FROM win32_computersystem", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
+            ManagementObjectSearcher mos_ms = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM win32_computersystem", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
             // Keeps the Model of the last computer-system instance.
             foreach (ManagementObject mo in mos_ms.Get()) _ModelValue = mo["Model"].ToString();
 
@@ -518,7 +518,7 @@ namespace AiLaunch
         private void processor(out string Processor)
         {
             string cpu_type = null;
-            ManagementObjectSearcher mos = new ManagementObjectSearcher("root" + @"\CIMV2",
+            ManagementObjectSearcher mos = new ManagementObjectSearcher(@"root\CIMV2",
                        "SELECT * FROM Win32_Processor", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
             foreach (ManagementObject mo in mos.Get()) cpu_type = mo["Name"].ToString();

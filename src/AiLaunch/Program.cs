@@ -35,7 +35,7 @@ namespace AiLaunch
             }
             else
             {
-                Application.Run(new Form1(args[0].ToString()));
+                Application.Run(new Form1(args[0]));
             }
         }
     }
