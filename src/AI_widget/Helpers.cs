@@ -274,7 +274,7 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
       else if (model_temp == "AERO 17-GA")
@@ -282,7 +282,7 @@ namespace AI_widget
         modelTag_temp = "P77GA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
       else if (model_temp == "AERO 17-NA")
@@ -290,7 +290,7 @@ namespace AI_widget
         modelTag_temp = "P77NA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
       else if (model_temp == "AERO 17-SA")
@@ -298,7 +298,7 @@ namespace AI_widget
         modelTag_temp = "P77SA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -307,7 +307,7 @@ namespace AI_widget
         modelTag_temp = "X7VA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -316,7 +316,7 @@ namespace AI_widget
         modelTag_temp = "X7YA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -325,7 +325,7 @@ namespace AI_widget
         modelTag_temp = "X5GVA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -334,7 +334,7 @@ namespace AI_widget
         modelTag_temp = "X5GSA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -343,7 +343,7 @@ namespace AI_widget
         modelTag_temp = "X5GNA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
 
@@ -352,7 +352,7 @@ namespace AI_widget
         modelTag_temp = "X5GGA";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         APO_temp = "N";
       }
       else if (model_temp == "AERO 15 YB" || model_temp == "AERO 15 XB" || model_temp == "AERO 15 WB" || model_temp == "AERO 15 KB")
@@ -361,10 +361,10 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
         // This second test must follow the "i9-" test, because "i9-10880H" also contains "i9-". A
         // processor name containing "i9-10880H" first sets the flag, then clears it here.
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -374,8 +374,8 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -394,8 +394,8 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -405,8 +405,8 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -416,8 +416,8 @@ namespace AI_widget
         modelTag_temp = "X7VB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -426,8 +426,8 @@ namespace AI_widget
         modelTag_temp = "X7YB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -436,8 +436,8 @@ namespace AI_widget
         modelTag_temp = "X7GVB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -446,8 +446,8 @@ namespace AI_widget
         modelTag_temp = "X7GSB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -456,8 +456,8 @@ namespace AI_widget
         modelTag_temp = "X5GVB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -466,8 +466,8 @@ namespace AI_widget
         modelTag_temp = "X5GSB";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -494,8 +494,8 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -517,8 +517,8 @@ namespace AI_widget
         factory_temp = "G";
         uwp_chk_temp = true;
         creator_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -528,8 +528,8 @@ namespace AI_widget
         else if (model_temp == "AORUS 17G KC") modelTag_temp = "X7GKC";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -539,8 +539,8 @@ namespace AI_widget
         else if (model_temp == "AORUS 15G KC") modelTag_temp = "X5GKC";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -549,8 +549,8 @@ namespace AI_widget
         modelTag_temp = "X5LVC";
         factory_temp = "G";
         uwp_chk_temp = true;
-        if (cpu_temp.Contains("i9-")) i9allow_temp = true; ;
-        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false; ;
+        if (cpu_temp.Contains("i9-")) i9allow_temp = true;
+        if (cpu_temp.Contains("i9-10880H")) i9allow_temp = false;
         APO_temp = "N";
         battery_temp = true;
       }
@@ -613,9 +613,9 @@ namespace AI_widget
 
         // Invokes on the first instance only; the break skips any later ones. With no instance,
         // nothing is sent.
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetNvPowerConfig", inParams, null);
+          instance.InvokeMethod("SetNvPowerConfig", inParams, null);
           break;
         }
       }
@@ -645,9 +645,9 @@ namespace AI_widget
           inParams["Data"] = 1;
         }
 
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetAIBoostStatus", inParams, null);
+          instance.InvokeMethod("SetAIBoostStatus", inParams, null);
           break;
         }
       }
@@ -676,9 +676,9 @@ namespace AI_widget
           inParams["Data"] = 1;
         }
 
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetAIBoostStatus", inParams, null);
+          instance.InvokeMethod("SetAIBoostStatus", inParams, null);
           break;
         }
       }
@@ -708,9 +708,9 @@ namespace AI_widget
           inParams["Data"] = 1;
         }
 
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetAIBoostStatus", inParams, null);
+          instance.InvokeMethod("SetAIBoostStatus", inParams, null);
           break;
         }
       }
@@ -740,9 +740,9 @@ namespace AI_widget
           inParams["Data"] = 1;
         }
 
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetEcValueBoostStatus", inParams, null);
+          instance.InvokeMethod("SetEcValueBoostStatus", inParams, null);
           break;
         }
       }
@@ -771,9 +771,9 @@ namespace AI_widget
           inParams["Data"] = 1;
         }
 
-        foreach (ManagementObject outClasss in wmiObj.GetInstances())
+        foreach (ManagementObject instance in wmiObj.GetInstances())
         {
-          outClasss.InvokeMethod("SetEcValueBoostStatus", inParams, null);
+          instance.InvokeMethod("SetEcValueBoostStatus", inParams, null);
           break;
         }
       }
@@ -791,7 +791,7 @@ namespace AI_widget
       else if (input == 0 || input == 1)
       {
         ModifyNvGPUClock(0);
-        SetGPUMemOC(000000);
+        SetGPUMemOC(0);
       }
     }
 
@@ -860,8 +860,6 @@ namespace AI_widget
     public static void qFan(ref bool trigger)
     {
       QWMI_ARGS xByteRet_block = new QWMI_ARGS();
-
-      byte[] bufferBytes_block = new byte[BUFFER_BYTES_SIZE];
 
       //reset args
       xByteRet_block.Arg0 = 0xFB00;
