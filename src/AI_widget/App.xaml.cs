@@ -119,7 +119,7 @@ namespace AI_widget
             // Polls once a second while the control center is not ready and quits after 180 tries,
             // about three minutes. This runs before the main window exists, so startup blocks
             // until it ends.
-            while (chk_contorlcenter())
+            while (chk_controlcenter())
             {
                 count++;
                 Thread.Sleep(1000);
@@ -309,7 +309,7 @@ namespace AI_widget
             return down;
         }
 
-        private bool chk_contorlcenter()
+        private bool chk_controlcenter()
         {
             bool chk = false;
             // Factory "C" never waits for the control center. Otherwise it is ready only when

@@ -97,7 +97,7 @@ namespace AI_widget
                 {
                     try
                     {
-                        DcIcon.Source = target(path);
+                        DcIcon.Source = AssociatedIcon(path);
                     }
                     catch
                     {
@@ -207,7 +207,7 @@ namespace AI_widget
         /// Builds a WPF image from the icon associated with the file at input. Throws if the path
         /// cannot be read, and UiIcon catches that.
         /// </summary>
-        BitmapSource target(string input)
+        BitmapSource AssociatedIcon(string input)
         {
             System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(input);
             BitmapSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(

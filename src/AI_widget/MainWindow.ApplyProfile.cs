@@ -52,7 +52,7 @@ namespace AI_widget
         /// </summary>
         private bool creator_chk(ref string appname)
         {
-            bool e = false;
+            bool found = false;
             if (appname != null && creator && File.Exists(creator_xml))
             {
                 XmlDocument XmlDoc = new XmlDocument();
@@ -69,12 +69,10 @@ namespace AI_widget
                     {
                         foreach (XmlNode Node in Xnode)
                         {
-                            string InnerText = Node.Name;
-
                             // Dispatches on the child element name, which is case-sensitive here.
                             // A child with an unknown name is ignored, and a child that is missing
                             // leaves its field as it was.
-                            switch (InnerText)
+                            switch (Node.Name)
                             {
                                 //CPU
                                 case "CPU":
@@ -158,12 +156,12 @@ namespace AI_widget
                         }
                         // Marks success only after all children of the matched entry are copied.
                         // The break then skips any later entry with the same name.
-                        e = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return e;
+            return found;
         }
         
         /// <summary>
@@ -173,7 +171,7 @@ namespace AI_widget
         /// </summary>
         private bool hit_chk(ref string appname)
         {
-            bool e = false;
+            bool found = false;
             if (appname != null)
             {
                 XmlDocument XmlDoc = new XmlDocument();
@@ -186,9 +184,7 @@ namespace AI_widget
                     {
                         foreach (XmlNode Node in Xnode)
                         {
-                            string InnerText = Node.Name;
-
-                            switch (InnerText)
+                            switch (Node.Name)
                             {
                                 case "CPU":
                                     cpuStage = Node.InnerText;
@@ -258,12 +254,12 @@ namespace AI_widget
                         }
 
                         // The first matching entry wins; the break ends the scan.
-                        e = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return e;
+            return found;
         }
 
         /// <summary>
@@ -273,7 +269,7 @@ namespace AI_widget
         /// </summary>
         private bool self_chk(ref string appname)
         {
-            bool e = false;
+            bool found = false;
             if (appname != null)
             {
                 XmlDocument XmlDoc = new XmlDocument();
@@ -286,9 +282,7 @@ namespace AI_widget
                     {
                         foreach (XmlNode Node in Xnode)
                         {
-                            string InnerText = Node.Name;
-
-                            switch (InnerText)
+                            switch (Node.Name)
                             {
                                 case "CPU":
                                     cpuStage = Node.InnerText;
@@ -357,12 +351,12 @@ namespace AI_widget
 
                         // Sets the result but keeps scanning, so a repeated name is applied again
                         // over the same fields.
-                        e = true;
+                        found = true;
                     }
 
                 }
             }
-            return e;
+            return found;
         }
 
         /// <summary>
@@ -371,7 +365,7 @@ namespace AI_widget
         /// </summary>
         private bool cloud_chk(ref string appname)
         {
-            bool e = false;
+            bool found = false;
             if (appname != null)
             {
                 XmlDocument XmlDoc = new XmlDocument();
@@ -385,9 +379,7 @@ namespace AI_widget
                             // Only the top-level element names are upper-cased, so "cpu" or "Fan"
                             // match here. The FAN and KB sub-elements below are still compared
                             // case-sensitively.
-                            string InnerText = Node.Name.ToUpper();
-
-                            switch (InnerText)
+                            switch (Node.Name.ToUpper())
                             {
                                 case "CPU":
                                     cpuStage = Node.InnerText;
@@ -454,13 +446,13 @@ namespace AI_widget
 
                         // Returns on the first match, so duplicates later in the cloud list are
                         // ignored.
-                        e = true;
+                        found = true;
                         break;
                     }
 
                 }
             }
-            return e;
+            return found;
         }
 
         /// <summary>
@@ -589,65 +581,65 @@ namespace AI_widget
             }
         }
         
-        public void SetGpuProcess(int i0)
+        public void SetGpuProcess(int level)
         {
             // Needs both GpuTag and vr_trigger() == 0. Each model group below then calls a
-            // different set of helpers with the same level i0.
+            // different set of helpers with the same level.
             if (GpuTag && vr_trigger() == 0)
             {
                 if (modelTag == "P65V9" || modelTag == "P65VA" || modelTag == "P75SXB" || modelTag == "X5LVB")
                 {
                     // The first two groups share SetNvPowerCfg; the second group also calls
                     // SetGpuBoost.
-                    Helpers.SetNvPowerCfg(i0);
+                    Helpers.SetNvPowerCfg(level);
                 }
                 else if (modelTag == "P75VA" || modelTag == "P77VA" || modelTag == "X5GVA" || modelTag == "P75VB" || modelTag == "P77VB" || modelTag == "X5GVB" || modelTag == "X7GVB")
                 {
-                    Helpers.SetNvPowerCfg(i0);
-                    Helpers.SetGpuBoost(i0);
+                    Helpers.SetNvPowerCfg(level);
+                    Helpers.SetGpuBoost(level);
                 }
                 else if (modelTag == "P75SA" || modelTag == "P75NA" || modelTag == "P75GA" || modelTag == "P77SA" || modelTag == "P77NA" || modelTag == "P77GA" || modelTag == "P75MA" || modelTag == "X5GSA" || modelTag == "X5GNA" || modelTag == "X5GGA")
                 {
                     // This group and the next make the same call, Set_SNG_GpuBoost.
-                    Helpers.Set_SNG_GpuBoost(i0);
+                    Helpers.Set_SNG_GpuBoost(level);
 
                 }
                 else if (modelTag == "P75SB" || modelTag == "P77SB" || modelTag == "X5GSB" || modelTag == "X7GSB")
                 {
-                    Helpers.Set_SNG_GpuBoost(i0);
+                    Helpers.Set_SNG_GpuBoost(level);
                 }
                 else if (modelTag == "X5V9" || modelTag == "X15VA" || modelTag == "X15SA" || modelTag == "X5NA" || modelTag == "X5GA" || modelTag == "P47WA" || modelTag == "P47SA" || modelTag == "P47NA" || modelTag == "P47GA" || modelTag == "X5LSB")
                 {
-						// Passes the level and the model by ref, so SetGpuOC can branch on the
-						// model tag.
-						Helpers.SetGpuOC(ref i0, ref modelTag);
+                    // Passes the level and the model by ref, so SetGpuOC can branch on the
+                    // model tag.
+                    Helpers.SetGpuOC(ref level, ref modelTag);
                 }
                 else if (modelTag == "X7VA" || modelTag == "X7VB")
                 {
                     // X7VA and X7VB call two model-specific helpers in this fixed order, with the
                     // 209 helper first; X7YA and X7YB below do the same.
-                    Helpers.SetX7VAGpuOc209(i0);
-                    Helpers.SetX7VAGpuOc208(i0);
+                    Helpers.SetX7VAGpuOc209(level);
+                    Helpers.SetX7VAGpuOc208(level);
                 }
                 else if (modelTag == "X7YA" || modelTag == "X7YB")
                 {
-                    Helpers.SetX7YAGpuOc209(i0);
-                    Helpers.SetX7YAGpuOc(i0);
+                    Helpers.SetX7YAGpuOc209(level);
+                    Helpers.SetX7YAGpuOc(level);
                 }
                 else if (modelTag == "P75VC" || modelTag == "P75SXC" || modelTag == "P77VC" || modelTag == "X7GVC" || modelTag == "X5GVC")
                 {
-                    Helpers.SetNvPowerCfg(i0);
+                    Helpers.SetNvPowerCfg(level);
                     // After the power setting, overclocking runs only when Oc3Percent is set, or
                     // when the level is 0. Level 0 therefore always reaches SetGpuOC whatever the
                     // flag.
-                    if (Oc3Percent || (i0 == 0))
+                    if (Oc3Percent || (level == 0))
                     {
-                        Helpers.SetGpuOC(ref i0, ref modelTag);
+                        Helpers.SetGpuOC(ref level, ref modelTag);
                     }
                 }
                 // AIGPU is written for any model once the outer checks pass, even a model in no
                 // list where no helper ran. GetGpuStatus reads it back.
-                RegiRdWt.wKey(memory_key, "AIGPU", i0, RegistryValueKind.DWord);
+                RegiRdWt.wKey(memory_key, "AIGPU", level, RegistryValueKind.DWord);
             }
         }
         
@@ -747,7 +739,7 @@ namespace AI_widget
                             // 0x4A is WM_COPYDATA. SendMessage blocks until the receiver has
                             // handled the message, and the copied data is only valid during that
                             // call. That is why the buffer can be freed right after.
-                            SendMessage(wnd, 0x4A, (uint)0, out cds);
+                            SendMessage(wnd, 0x4A, 0, out cds);
                             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrCopyData);
                             Console.WriteLine("=====Apply msg Send=====");
                         }
@@ -767,7 +759,7 @@ namespace AI_widget
             if (FanTag && vr_trigger() == 0)
             {
                 // define AIFan key
-                RegistryKey check99 = Registry.LocalMachine.OpenSubKey(memory_key, true);
+                RegistryKey registrykey = Registry.LocalMachine.OpenSubKey(memory_key, true);
                 // Models in this list take the full set of named fan modes, compared in upper case
                 // exactly as written.
                 if (
@@ -788,76 +780,76 @@ namespace AI_widget
                         // Only updates AIFan when the value already exists; it is never created
                         // here. Modes map to AIFan as follows: NORMAL or PROFESSIONAL 0, GAMING 1,
                         // CUSTOM 2, QUIET 3, DEEP 4, and the three WHISPER modes 5, 6 and 7.
-                        if (check99.GetValue("AIFan") != null)
+                        if (registrykey.GetValue("AIFan") != null)
                         {
                             if (input == "GAMING")
                             {
-                                check99.SetValue("AIFan", 1, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 1, RegistryValueKind.DWord);
                             }
                             else if (input == "NORMAL" || input == "PROFESSIONAL")
                             {
-                                check99.SetValue("AIFan", 0, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 0, RegistryValueKind.DWord);
                             }
                             else if (input == "QUIET")
                             {
-                                check99.SetValue("AIFan", 3, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 3, RegistryValueKind.DWord);
                             }
                             else if (input == "CUSTOM")
                             {
-                                check99.SetValue("AIFan", 2, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 2, RegistryValueKind.DWord);
 
                                 // Allow A#% and F#% 
                                 if (getfan_anf?.StartsWith("A") == true) {
-                                    check99.SetValue("IsFanCustom", 0, RegistryValueKind.DWord);
+                                    registrykey.SetValue("IsFanCustom", 0, RegistryValueKind.DWord);
                                     int AIfan_Percent = Int32.Parse(getfan_anf.Substring(2, getfan_anf.Length - 2));
-                                    check99.SetValue("FanCustom", AIfan_Percent, RegistryValueKind.DWord);
+                                    registrykey.SetValue("FanCustom", AIfan_Percent, RegistryValueKind.DWord);
                                 }
                                 else if (getfan_anf?.StartsWith("F") == true) {
-                                    check99.SetValue("IsFanCustom", 1, RegistryValueKind.DWord);
+                                    registrykey.SetValue("IsFanCustom", 1, RegistryValueKind.DWord);
                                     int FixFan_Percent = Int32.Parse(getfan_anf.Substring(2, getfan_anf.Length - 2));
-                                    check99.SetValue("FanFixed", FixFan_Percent, RegistryValueKind.DWord);
+                                    registrykey.SetValue("FanFixed", FixFan_Percent, RegistryValueKind.DWord);
                                 }
                             }
                             // Fan deep and quiter start
                             else if (input == "DEEP")
                             {
-                                check99.SetValue("AIFan", 4, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 4, RegistryValueKind.DWord);
                             }
                             else if (input == "WHISPER_BALANCED")
                             {
-                                check99.SetValue("AIFan", 5, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 5, RegistryValueKind.DWord);
                             }
                             else if (input == "WHISPER_QUIET")
                             {
-                                check99.SetValue("AIFan", 6, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 6, RegistryValueKind.DWord);
                             }
                             else if (input == "WHISPER_QUIETER")
                             {
-                                check99.SetValue("AIFan", 7, RegistryValueKind.DWord);
+                                registrykey.SetValue("AIFan", 7, RegistryValueKind.DWord);
                             }
                             // Fan deep and quiter end
                         }
-                        check99.Close();
+                        registrykey.Close();
                         return;
                     }
                 }
                 else if (modelTag == "X5V9" || modelTag == "X15VA" || modelTag == "X15SA" || modelTag == "X5NA" || modelTag == "X5GA")
                 {
-                    if (check99.GetValue("AIFan") != null)
+                    if (registrykey.GetValue("AIFan") != null)
                     {
                         if (input == "GAMING")
                         {
-                            check99.SetValue("AIFan", 5, RegistryValueKind.DWord);
+                            registrykey.SetValue("AIFan", 5, RegistryValueKind.DWord);
                         }
                         else
                         {
-                            check99.SetValue("AIFan", 6, RegistryValueKind.DWord);
+                            registrykey.SetValue("AIFan", 6, RegistryValueKind.DWord);
                         }
                     }
-                    check99.Close();
+                    registrykey.Close();
                     return;
                 }
-                check99.Close();
+                registrykey.Close();
             }
         }
         

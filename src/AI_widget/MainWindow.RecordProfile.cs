@@ -421,14 +421,14 @@ namespace AI_widget
         private bool existFromselflist(ref string appname)//用於偵測程式是否存在list.xml 
         {
             bool is_change = false;
-            bool cpu_change = false;
+            bool kb_change = false;
 
             if (appname != null)
             {
                 XmlDocument doc1 = new XmlDocument();
                 ListIdle = false;
 
-                // ListIdle is cleared here and set back only when cpu_change leads to a
+                // ListIdle is cleared here and set back only when kb_change leads to a
                 // FusionWrite. After no match, or a match for a model outside the first list, it
                 // stays false until a later write resets it.
                 doc1.Load(selfpath);
@@ -482,7 +482,7 @@ namespace AI_widget
                                     // without a KB node therefore causes no FusionWrite.
                                     if (modelTag == "P65V9" || modelTag == "P65VA" || modelTag == "P65SA" || modelTag == "P75VA" || modelTag == "P75SA" || modelTag == "P77VA" || modelTag == "P77SA" || modelTag == "P77NA" || modelTag == "P77GA" || modelTag == "P75NA" || modelTag == "P75GA" || modelTag == "P75MA" || modelTag == "P75VB" || modelTag == "P75SB" || modelTag == "P75SXB" || modelTag == "P77VB" || modelTag == "P77SB" || modelTag == "X7GVB" || modelTag == "X7GSB" || modelTag == "X5GVB" || modelTag == "X5GSB" || modelTag == "X7VA" || modelTag == "X7YA" || modelTag == "X7VB" || modelTag == "X7YB" || modelTag == "X5LVB" || modelTag == "X5LSB" || modelTag == "P75VC" || modelTag == "P75KC" || modelTag == "P75SXC" || modelTag == "P77VC" || modelTag == "P77KC" || modelTag == "X7GVC" || modelTag == "X7GKC" || modelTag == "X5GVC" || modelTag == "X5GKC" || modelTag == "X5LVC")
                                     {
-                                        cpu_change = true;
+                                        kb_change = true;
                                         continue;
                                     }
                                     else if (modelTag == "X5V9" || modelTag == "X15VA" || modelTag == "X15SA" || modelTag == "X5NA" || modelTag == "X5GA")
@@ -547,10 +547,10 @@ namespace AI_widget
                 }
                 catch
                 {
-                    cpu_change = false;
+                    kb_change = false;
                 }
             }
-            if (cpu_change)//進行修改後
+            if (kb_change)//進行修改後
             {
                 // Sent after the save, so the FusionServer window is told about a file that
                 // already holds the new values.
